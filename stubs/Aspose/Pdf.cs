@@ -127,7 +127,7 @@ namespace Aspose.Pdf
         }
 
         /// <summary>
-        /// Points every reference to a stream at the first stream with the same dictionary and bytes.
+        /// Points every reference to a stream at the first stream with the same bytes and entries, its length and name aside.
         /// </summary>
         private void LinkDuplicateStreams()
         {
@@ -135,7 +135,7 @@ namespace Aspose.Pdf
             var links = new Dictionary<PdfReference, PdfReference>();
             foreach (PdfDictionary dictionary in Pdf.Internals.GetAllObjects().OfType<PdfDictionary>().Where(d => d.Stream != null && d.Reference != null))
             {
-                string key = dictionary + Convert.ToBase64String(SHA256.HashData(dictionary.Stream.Value));
+                string key = string.Join(" ", dictionary.Elements.Where(e => e.Key != "/Length" && e.Key != "/Name").OrderBy(e => e.Key)) + Convert.ToBase64String(SHA256.HashData(dictionary.Stream.Value));
                 if (firsts.TryGetValue(key, out PdfReference first))
                 {
                     links[dictionary.Reference] = first;

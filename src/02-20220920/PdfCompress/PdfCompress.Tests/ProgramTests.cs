@@ -7,6 +7,7 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using PdfSharp.Drawing;
 using PdfSharp.Pdf;
+using PdfSharp.Pdf.IO;
 using PubOperate;
 using Xunit;
 
@@ -70,8 +71,14 @@ namespace PdfCompress.Tests
             using var pdf = new PdfDocument();
             for (int i = 0; i < pages; i++)
             {
-                using XGraphics graphics = XGraphics.FromPdfPage(pdf.AddPage());
-                graphics.DrawImage(XImage.FromFile(jpeg), 0, 0, 400, 300);
+                using var single = new PdfDocument();
+                using (XGraphics graphics = XGraphics.FromPdfPage(single.AddPage()))
+                {
+                    graphics.DrawImage(XImage.FromFile(jpeg), 0, 0, 400, 300);
+                }
+                var stream = new MemoryStream();
+                single.Save(stream, false);
+                pdf.AddPage(PdfReader.Open(stream, PdfDocumentOpenMode.Import).Pages[0]);
             }
             if (userPassword != "")
             {
@@ -167,7 +174,7 @@ namespace PdfCompress.Tests
 
             Assert.Equal((0, "3"), (code, output));
             Assert.Equal("3", Run($"{At("out.pdf")},").Output);
-            Assert.True(new FileInfo(At("out.pdf")).Length * 2 < new FileInfo(pdf).Length);
+            Assert.True(new FileInfo(At("out.pdf")).Length * 3 < new FileInfo(pdf).Length);
             Assert.Single(Regex.Matches(File.ReadAllText(At("out.pdf")), "/Subtype ?/Image"));
         }
 
