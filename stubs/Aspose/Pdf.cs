@@ -303,13 +303,13 @@ namespace Aspose.Pdf.Facades
         public bool IsEncrypted { get; private set; }
 
         /// <summary>
-        /// Reads a PDF from its start.
+        /// Reads a PDF from its start; opened for changes, any encrypted file asks for a password.
         /// </summary>
         public void BindPdf(Stream stream)
         {
             bool asked = false;
             stream.Position = 0;
-            using PdfDocument pdf = PdfReader.Open(stream, PdfDocumentOpenMode.Import, args =>
+            using PdfDocument pdf = PdfReader.Open(stream, PdfDocumentOpenMode.Modify, args =>
             {
                 asked = true;
                 args.Abort = true;
