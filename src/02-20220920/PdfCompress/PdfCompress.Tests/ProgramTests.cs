@@ -28,12 +28,11 @@ namespace PdfCompress.Tests
         private string At(string name) => Path.Combine(dir, name);
 
         /// <summary>
-        /// Runs PdfCompress and returns its exit code and what it printed.
+        /// Runs a program and returns its exit code and what it printed.
         /// </summary>
-        private static (int Code, string Output) Run(params string[] args)
+        private static (int Code, string Output) Start(string program, params string[] args)
         {
-            var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true };
-            start.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "PdfCompress.dll"));
+            var start = new ProcessStartInfo(program) { RedirectStandardOutput = true };
             foreach (string arg in args)
             {
                 start.ArgumentList.Add(arg);
@@ -43,6 +42,8 @@ namespace PdfCompress.Tests
             process.WaitForExit();
             return (process.ExitCode, output);
         }
+
+        private static (int Code, string Output) Run(params string[] args) => Start("dotnet", args.Prepend(Path.Combine(AppContext.BaseDirectory, "PdfCompress.dll")).ToArray());
 
         /// <summary>
         /// A noisy 400 x 300 photo, saved as a JPEG of high quality.
@@ -102,20 +103,13 @@ namespace PdfCompress.Tests
                 + "office:version=\"1.2\" office:mimetype=\"application/vnd.oasis.opendocument." + (text ? "text" : "presentation") + "\">"
                 + "<office:automatic-styles><style:style style:name=\"B\" style:family=\"paragraph\"><style:paragraph-properties fo:break-before=\"page\"/></style:style></office:automatic-styles>"
                 + "<office:body>" + body + "</office:body></office:document>");
-            var start = new ProcessStartInfo("soffice") { RedirectStandardOutput = true };
-            foreach (string arg in new[] { "--headless", "-env:UserInstallation=file://" + At("profile"), "--convert-to", Path.GetExtension(name).TrimStart('.'), "--outdir", dir, flat })
-            {
-                start.ArgumentList.Add(arg);
-            }
-            using Process process = Process.Start(start);
-            process.StandardOutput.ReadToEnd();
-            process.WaitForExit();
+            Start("soffice", "--headless", "-env:UserInstallation=file://" + At("profile"), "--convert-to", Path.GetExtension(name).TrimStart('.'), "--outdir", dir, flat);
             return At(name);
         }
 
         private string Docx() => Office("c.docx", "<office:text><text:p>One</text:p><text:p text:style-name=\"B\">Two</text:p></office:text>");
 
-        private string Pptx() => Office("d.pptx", "<office:presentation>" + string.Concat(new string[4].Select((_, i) => $"<draw:page draw:name=\"{i}\"/>")) + "</office:presentation>");
+        private string Pptx() => Office("d.pptx", "<office:presentation>" + string.Concat(Enumerable.Repeat("<draw:page/>", 4)) + "</office:presentation>");
 
         [Fact]
         public void PageCountsOfEachFileJoinedByBars()
