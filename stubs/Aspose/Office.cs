@@ -71,17 +71,10 @@ namespace Aspose
 namespace Aspose.Words
 {
     /// <summary>
-    /// Licence of the stand-in: no licence is sold here, so every key is refused.
+    /// Refuses every key, as Aspose.License does.
     /// </summary>
-    public class License
+    public class License : Aspose.License
     {
-        /// <summary>
-        /// Always throws: the stand-in takes no licence.
-        /// </summary>
-        public void SetLicense(string licenseName)
-        {
-            throw new InvalidOperationException("The licence cannot be set: " + licenseName);
-        }
     }
 
     /// <summary>
@@ -144,17 +137,10 @@ namespace Aspose.Words
 namespace Aspose.Slides
 {
     /// <summary>
-    /// Licence of the stand-in: no licence is sold here, so every key is refused.
+    /// Refuses every key, as Aspose.License does.
     /// </summary>
-    public class License
+    public class License : Aspose.License
     {
-        /// <summary>
-        /// Always throws: the stand-in takes no licence.
-        /// </summary>
-        public void SetLicense(string licenseName)
-        {
-            throw new InvalidOperationException("The licence cannot be set: " + licenseName);
-        }
     }
 
     /// <summary>

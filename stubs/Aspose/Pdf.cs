@@ -10,7 +10,7 @@ using PdfSharp.Pdf;
 using PdfSharp.Pdf.Advanced;
 using PdfSharp.Pdf.IO;
 
-namespace Aspose.Pdf
+namespace Aspose
 {
     /// <summary>
     /// Licence of the stand-in: no licence is sold here, so every key is refused.
@@ -25,6 +25,16 @@ namespace Aspose.Pdf
             throw new InvalidOperationException("The licence cannot be set: " + licenseName);
         }
     }
+}
+
+namespace Aspose.Pdf
+{
+    /// <summary>
+    /// Refuses every key, as Aspose.License does.
+    /// </summary>
+    public class License : Aspose.License
+    {
+    }
 
     /// <summary>
     /// A PDF document held by PDFsharp.
@@ -36,10 +46,8 @@ namespace Aspose.Pdf
         /// <summary>
         /// A new empty document.
         /// </summary>
-        public Document()
+        public Document() : this(new PdfDocument())
         {
-            Pdf = new PdfDocument();
-            Pages = new PageCollection(Pdf);
         }
 
         /// <summary>

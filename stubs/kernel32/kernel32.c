@@ -59,7 +59,7 @@ static char *next_line(char **rest)
     return line;
 }
 
-/* Tells what a line is: 1 and *section set for a [section] line, 2 and *key set for a key=value line
+/* Tells what a line is: 1 and *name set for a [section] line, 2 and *name set for a key=value line
    (*value set too), 0 for any other line. Works on a copy that the caller frees. */
 static int parse(const char *line, char **copy, char **name, char **value)
 {
@@ -130,13 +130,13 @@ long WritePrivateProfileString(const char *section, const char *key, const char 
     while ((line = next_line(&rest)) != NULL)
     {
         kind = parse(line, &copy, &name, &value);
-        if (kind == 1 && in_section && !done)
-        {
-            fprintf(out, "%s=%s\n", key, val);
-            done = 1;
-        }
         if (kind == 1)
         {
+            if (in_section && !done)
+            {
+                fprintf(out, "%s=%s\n", key, val);
+                done = 1;
+            }
             in_section = strcasecmp(name, section) == 0;
         }
         if (kind == 2 && in_section && !done && strcasecmp(name, key) == 0)
