@@ -25,22 +25,22 @@ namespace PdfCompress
                 /// <param name="filePwd">原文件密码 read</param>
                 /// <param name="filePwd2">压缩后文件密码 write  DestFile_Pwd</param>
                 /// <param name="outPath">输出文件</param>
-                /// <param name="imagequalit">默认10，范围1-100</param>
+                /// <param name="imageQuality">默认10，范围1-100</param>
                 /// <param name="watermark">1:清水印0:不清水印</param>
                 int TaskId = int.Parse(args[0]);
                 string filesPath = args[1];   //被压缩文件路径名称
                 string outPath = args[4];   //压缩后文件 路径名称
                 string filePwd = args[2];   //被压缩文件 的密码
                 string filePwd2 = args[3];   //压缩后文件 的密码
-                int imagequalit = int.Parse(args[5]);
+                int imageQuality = int.Parse(args[5]);
                 int watermark = int.Parse(args[6]);
-                Pdf_compress(TaskId, filesPath, filePwd, filePwd2, outPath, imagequalit, watermark);
+                Pdf_compress(TaskId, filesPath, filePwd, filePwd2, outPath, imageQuality, watermark);
             }
             else if (args.Length == 2)
             {
-                var soureceFile = args[0];
+                var sourceFile = args[0];
                 var outFile = args[1];
-                DocToDocx(soureceFile, outFile);
+                DocToDocx(sourceFile, outFile);
             }
             else
             { if (args.Length == 1)
@@ -163,7 +163,7 @@ namespace PdfCompress
             return PubOperate.GetFilePageCount.GetFilePages(filePath);
 
         }
-        public static void Pdf_compress(int TaskId, string filesPath, string filePwd, string filePwd2, string outPath, int imagequalit, int watermark)
+        public static void Pdf_compress(int TaskId, string filesPath, string filePwd, string filePwd2, string outPath, int imageQuality, int watermark)
         {
             License();
             try
@@ -200,7 +200,7 @@ namespace PdfCompress
                 opts.AllowReusePageContent = true;
                 opts.UnembedFonts = false;
                 opts.ImageCompressionOptions.CompressImages = true;
-                opts.ImageCompressionOptions.ImageQuality = imagequalit;
+                opts.ImageCompressionOptions.ImageQuality = imageQuality;
                 //压缩前和压缩后的文件大小之比越大
                 outfile.OptimizeResources(opts);
 
@@ -247,26 +247,26 @@ namespace PdfCompress
             }
             else if (newExt == ".ppt")
             {
-                Aspose.Slides.Presentation sildes = new Aspose.Slides.Presentation(infile);
+                Aspose.Slides.Presentation slides = new Aspose.Slides.Presentation(infile);
                 try
                 {
-                    sildes.Save(outfile, Aspose.Slides.Export.SaveFormat.Pptx);
+                    slides.Save(outfile, Aspose.Slides.Export.SaveFormat.Pptx);
                 }
                 catch
                 {
-                    sildes.Save(outfile, Aspose.Slides.Export.SaveFormat.Pptm);
+                    slides.Save(outfile, Aspose.Slides.Export.SaveFormat.Pptm);
                 }
             }
             else if (newExt == ".PPT")
             {
-                Aspose.Slides.Presentation sildes = new Aspose.Slides.Presentation(infile);
+                Aspose.Slides.Presentation slides = new Aspose.Slides.Presentation(infile);
                 try
                 {
-                    sildes.Save(outfile, Aspose.Slides.Export.SaveFormat.Pptx);
+                    slides.Save(outfile, Aspose.Slides.Export.SaveFormat.Pptx);
                 }
                 catch
                 {
-                    sildes.Save(outfile, Aspose.Slides.Export.SaveFormat.Pptm);
+                    slides.Save(outfile, Aspose.Slides.Export.SaveFormat.Pptm);
                 }
             }
             else if (newExt == ".docx")
@@ -299,8 +299,8 @@ namespace PdfCompress
             {
                 try
                 {
-                    Aspose.Slides.Presentation sildes = new Aspose.Slides.Presentation(infile);
-                    sildes.Save(outfile, Aspose.Slides.Export.SaveFormat.Ppt);
+                    Aspose.Slides.Presentation slides = new Aspose.Slides.Presentation(infile);
+                    slides.Save(outfile, Aspose.Slides.Export.SaveFormat.Ppt);
                 }
                 catch
                 {
@@ -311,8 +311,8 @@ namespace PdfCompress
             {
                 try
                 {
-                    Aspose.Slides.Presentation sildes = new Aspose.Slides.Presentation(infile);
-                    sildes.Save(outfile, Aspose.Slides.Export.SaveFormat.Ppt);
+                    Aspose.Slides.Presentation slides = new Aspose.Slides.Presentation(infile);
+                    slides.Save(outfile, Aspose.Slides.Export.SaveFormat.Ppt);
                 }
                 catch
                 {
