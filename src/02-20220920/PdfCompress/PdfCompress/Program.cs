@@ -23,7 +23,7 @@ namespace PdfCompress
                 /// <param name="TaskId">任务ID</param>
                 /// <param name="filesPath">原文件路径</param>
                 /// <param name="filePwd">原文件密码 read</param>
-                /// <param name="filePwd2">压缩后文件密码 write  DestFile_Pwd</param>
+                /// <param name="outFilePwd">压缩后文件密码 write  DestFile_Pwd</param>
                 /// <param name="outPath">输出文件</param>
                 /// <param name="imageQuality">默认10，范围1-100</param>
                 /// <param name="watermark">1:清水印0:不清水印</param>
@@ -31,10 +31,10 @@ namespace PdfCompress
                 string filesPath = args[1];   //被压缩文件路径名称
                 string outPath = args[4];   //压缩后文件 路径名称
                 string filePwd = args[2];   //被压缩文件 的密码
-                string filePwd2 = args[3];   //压缩后文件 的密码
+                string outFilePwd = args[3];   //压缩后文件 的密码
                 int imageQuality = int.Parse(args[5]);
                 int watermark = int.Parse(args[6]);
-                Pdf_compress(TaskId, filesPath, filePwd, filePwd2, outPath, imageQuality, watermark);
+                Pdf_compress(TaskId, filesPath, filePwd, outFilePwd, outPath, imageQuality, watermark);
             }
             else if (args.Length == 2)
             {
@@ -90,7 +90,7 @@ namespace PdfCompress
         {
             try
             {
-                Bitmap bmp1 = new Bitmap(strInfile);
+                Bitmap bmp = new Bitmap(strInfile);
                 ImageCodecInfo jpgInfo = GetEncoder(ImageFormat.Jpeg);
 
 
@@ -102,7 +102,7 @@ namespace PdfCompress
                 EncoderParameter myEncoderParameter = new EncoderParameter(myEncoder, (long)value);
 
                 myEncoderParameters.Param[0] = myEncoderParameter;
-                bmp1.Save(strOutFile, jpgInfo, myEncoderParameters);
+                bmp.Save(strOutFile, jpgInfo, myEncoderParameters);
 
 
             }
@@ -163,7 +163,7 @@ namespace PdfCompress
             return PubOperate.GetFilePageCount.GetFilePages(filePath);
 
         }
-        public static void Pdf_compress(int TaskId, string filesPath, string filePwd, string filePwd2, string outPath, int imageQuality, int watermark)
+        public static void Pdf_compress(int TaskId, string filesPath, string filePwd, string outFilePwd, string outPath, int imageQuality, int watermark)
         {
             License();
             try
@@ -220,8 +220,8 @@ namespace PdfCompress
         public static void DocToDocx(string infile, string outfile)
         {
             License();
-            string newExt = Path.GetExtension(infile);
-            if (newExt == ".doc")
+            string ext = Path.GetExtension(infile);
+            if (ext == ".doc")
             {
                 Aspose.Words.Document doc = new Aspose.Words.Document(infile);
                 try
@@ -233,7 +233,7 @@ namespace PdfCompress
                     doc.Save(outfile, Aspose.Words.SaveFormat.Docm);
                 }
             }
-            else if (newExt == ".DOC")
+            else if (ext == ".DOC")
             {
                 Aspose.Words.Document doc = new Aspose.Words.Document(infile);
                 try
@@ -245,7 +245,7 @@ namespace PdfCompress
                     doc.Save(outfile, Aspose.Words.SaveFormat.Docm);
                 }
             }
-            else if (newExt == ".ppt")
+            else if (ext == ".ppt")
             {
                 Aspose.Slides.Presentation slides = new Aspose.Slides.Presentation(infile);
                 try
@@ -257,7 +257,7 @@ namespace PdfCompress
                     slides.Save(outfile, Aspose.Slides.Export.SaveFormat.Pptm);
                 }
             }
-            else if (newExt == ".PPT")
+            else if (ext == ".PPT")
             {
                 Aspose.Slides.Presentation slides = new Aspose.Slides.Presentation(infile);
                 try
@@ -269,7 +269,7 @@ namespace PdfCompress
                     slides.Save(outfile, Aspose.Slides.Export.SaveFormat.Pptm);
                 }
             }
-            else if (newExt == ".docx")
+            else if (ext == ".docx")
             {
                 try
                 {
@@ -282,7 +282,7 @@ namespace PdfCompress
                     Console.Write("-1");
                 }
             }
-            else if (newExt == ".DOCX")
+            else if (ext == ".DOCX")
             {
                 try
                 {
@@ -295,7 +295,7 @@ namespace PdfCompress
                     Console.Write("-1");
                 }
             }
-            else if (newExt == ".pptx")
+            else if (ext == ".pptx")
             {
                 try
                 {
@@ -307,7 +307,7 @@ namespace PdfCompress
                     Console.Write("-1");
                 }
             }
-            else if (newExt == ".PPTX")
+            else if (ext == ".PPTX")
             {
                 try
                 {
