@@ -94,12 +94,9 @@ namespace PdfCompress
                 ImageCodecInfo jpgInfo = GetEncoder(ImageFormat.Jpeg);
 
 
-                Encoder myEncoder = Encoder.Quality;
-
-
                 EncoderParameters myEncoderParameters = new EncoderParameters(1);
 
-                EncoderParameter myEncoderParameter = new EncoderParameter(myEncoder, (long)value);
+                EncoderParameter myEncoderParameter = new EncoderParameter(Encoder.Quality, value);
 
                 myEncoderParameters.Param[0] = myEncoderParameter;
                 bmp.Save(strOutFile, jpgInfo, myEncoderParameters);
@@ -168,15 +165,13 @@ namespace PdfCompress
             License();
             try
             {
-                string sourcefileName = Path.GetFileNameWithoutExtension(filesPath);
                 Aspose.Pdf.Document sourceFile;
-                string distrFile = outPath;
 
                 try
                 {
                     sourceFile = new Aspose.Pdf.Document(filesPath, string.IsNullOrEmpty(filePwd) ? "" : filePwd);
                 }
-                catch (Exception ex)
+                catch
                 {
                     return;
                 }
@@ -205,7 +200,7 @@ namespace PdfCompress
                 outfile.OptimizeResources(opts);
 
 
-                outfile.Save(distrFile);
+                outfile.Save(outPath);
                 outfile.FreeMemory();
                 outfile.Dispose();
 

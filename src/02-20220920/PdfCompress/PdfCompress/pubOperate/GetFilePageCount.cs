@@ -64,9 +64,8 @@ namespace PubOperate
                                         doc.FreeMemory();
                                         doc.Dispose();
                                     }
-                                    catch (Exception em)
+                                    catch
                                     {
-                                        var msg = em.Message;
                                         totalpage = 0;
                                     }
 
@@ -88,10 +87,9 @@ namespace PubOperate
                                     Aspose.Words.Document doc = new Aspose.Words.Document(stream, loadOptions);
                                     totalpage = doc.PageCount;
                                 }
-                                catch (Exception xz)
+                                catch
 
                                 {
-                                    var msg = xz.Message;
                                     totalpage = 0;
                                 }
 
@@ -121,9 +119,8 @@ namespace PubOperate
                         stream.Close();
                         stream.Dispose();
                     }
-                    catch (Exception ee)
+                    catch
                     {
-                        var msg = ee.Message;
                         totalpage = -1;
 
                     }
@@ -131,7 +128,7 @@ namespace PubOperate
                 }
 
             }
-            Console.Write(string.Join("|", pageCount.ToArray()));
+            Console.Write(string.Join("|", pageCount));
             return 1;
         }
     }
